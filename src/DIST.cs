@@ -49,7 +49,7 @@ namespace AI
 
                     
                     // The same mapping applied to the index gives the cell the tile occupies now.
-                    if (expected <= 3)
+                    if (expected <= 3 && expected > 0)
                         {
                             ey = 1;
                             ex = expected;
