@@ -1,12 +1,12 @@
 using Avalonia;
-using Avalonia.Controls;
-using Avalonia.Data.Core.Plugins;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using System;
-using AI.Converters;
+using AI.AgentIntegration;
+using AI.Interface;
+using AI.ViewModels;
+using AI.Views;
 using Microsoft.Extensions.DependencyInjection;
-using AI.Services.Contracts;
-using View.ViewModel;
 
 namespace AI
 {
@@ -19,15 +19,8 @@ namespace AI
             AvaloniaXamlLoader.Load(this);
         }
 
-        /// <summary>
-        /// RemoveAt(0) below throws if no data validator is registered, so at least one must exist
-        /// at this point.
-        /// </summary>
         public override void OnFrameworkInitializationCompleted()
         {
-            // Remove the first registered data validation plugin
-            BindingPlugins.DataValidators.RemoveAt(0);
-
             // Configure dependency injection container
             var services = new ServiceCollection();
             services.AddCommonServices();
@@ -37,6 +30,16 @@ namespace AI
             // ServiceProvider stays null until this line, so nothing may read it before this
             // method runs.
             ServiceProvider = services.BuildServiceProvider();
+
+            var viewModel = ServiceProvider.GetRequiredService<MainWindowViewModel>();
+            // The host application hands in its controller through the holder; without one the
+            // model's tools answer that no controller is connected.
+            ServiceProvider.GetRequiredService<IChatBackend>().Initialize(AppControllerHolder.Instance ?? new NoOpAppController());
+
+            if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+            {
+                desktop.MainWindow = new MainWindow { DataContext = viewModel };
+            }
 
             base.OnFrameworkInitializationCompleted();
         }

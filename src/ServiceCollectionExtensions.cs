@@ -13,6 +13,10 @@ public static class ServiceCollectionExtensions
         // one instance of each.
         collection.AddSingleton<ChatSessionManager>();
         collection.AddSingleton<IChatBackend, KernelService>();
+        collection.AddSingleton<IMessageNotifier, MessageNotifier>();
+        collection.AddSingleton<IFormRegistry, FormRegistry>();
+        collection.AddSingleton<IFormRequestNotifier, FormRequestNotifier>();
+        collection.AddSingleton(new SessionStorage());
 
         // singletons instance
         collection.AddSingleton<MainWindowViewModel>();

@@ -38,6 +38,12 @@ namespace AI.AgentIntegration
         public static AppAction CreateLoadXyz(string path)
             => CreateAction(AppActionType.GriddingModuleLoadXyz, "path", path);
 
+        public static AppAction CreateImportWellPoints(string path)
+            => CreateAction(AppActionType.ImportWellPoints, "path", path);
+
+        public static AppAction CreateImportWellCurves(string path)
+            => CreateAction(AppActionType.ImportWellCurves, "path", path);
+
         public static AppAction CreateOpenFile(string path)
             => CreateAction(AppActionType.OpenFile, "path", path);
 

@@ -1,13 +1,14 @@
+using AI.Interface;
 using Microsoft.SemanticKernel;
 
 namespace AI.Filter;
 
-public sealed class LogFunctionFilter : IFunctionInvocationFilter
+public sealed class LogFunctionFilter(IMessageNotifier messageNotifier) : IFunctionInvocationFilter
 {
     public async Task OnFunctionInvocationAsync(FunctionInvocationContext context, Func<FunctionInvocationContext, Task> next)
     {
-        _ = context.Function.Name;
-        _ = context.Function.PluginName;
+        // Each call is shown in the chat as "Plugin-Function", the name the model calls it by.
+        messageNotifier.NotifyToolCall($"{context.Function.PluginName}-{context.Function.Name}");
         
         // next must be awaited for the function to run, and Result is only available after it
         // returns.

@@ -40,11 +40,11 @@ public class AppStatePlugin
     public Task<string> DescribeStateAsync()
     {
         var state = controller.GetCurrentState();
-        // Returns plain text instead of JSON; with no active tab it reports a fixed placeholder in
-        // place of the tab name.
+        // Returns plain text instead of JSON; with no active tab (an empty name) it reports a fixed
+        // placeholder in place of the tab name.
         return Task.FromResult(
             $"当前视图: {state.Navigation.CurrentView}, " +
-            $"活动标签: {state.UI.ActiveTab ?? "无"}, " +
+            $"活动标签: {(string.IsNullOrEmpty(state.UI.ActiveTab) ? "无" : state.UI.ActiveTab)}, " +
             $"未保存: {state.File.HasUnsavedChanges}");
     }
 

@@ -93,6 +93,18 @@ public class ChatSessionManager
     }
 
     /// <summary>
+    /// 加入已加载的会话（不切换当前会话）
+    /// </summary>
+    public void AddSession(ChatSession session)
+    {
+        lock (_lock)
+        {
+            _sessions[session.Id] = session;
+        }
+        SessionsChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
     /// 删除会话
     /// </summary>
     public bool DeleteSession(string sessionId)

@@ -1,6 +1,7 @@
 using System.Text;
 using AI.AgentIntegration;
 using AI.Filter;
+using AI.Interface;
 using AI.KnowledgeBase;
 using AI.Plugin;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,6 +18,7 @@ namespace AI.Service;
 public class KernelService : AI.Interface.IChatBackend
 {
     private readonly IKernelBuilder builder;
+    private readonly IServiceProvider services;
     private bool _isBuilt = false;
     public Kernel Kernel { get; private set; }
     public IChatCompletionService ChatCompletionService { get; private set; }
@@ -24,18 +26,22 @@ public class KernelService : AI.Interface.IChatBackend
     /// <summary>
     /// 构造服务（仅初始化配置，不构建 Kernel）
     /// </summary>
-    public KernelService()
+    public KernelService(IMessageNotifier messageNotifier, IServiceProvider services)
     {
+        this.services = services;
+        var settings = AISettings.Load();
         // Only the configuration is built here; plugins can still be added to builder until
         // Initialize builds the Kernel.
         builder = Kernel.CreateBuilder()
                         .AddOpenAIChatCompletion(
-                             modelId: "glm-4.7",
-                            endpoint: new Uri("https://dashscope.aliyuncs.com/compatible-mode/v1"),
-                              apiKey: "YOUR_API_KEY");
+                             modelId: settings.ModelId,
+                            endpoint: new Uri(settings.Endpoint),
+                              apiKey: settings.ApiKey);
 
         // 注入过滤器
+        builder.Services.AddSingleton(messageNotifier);
         builder.Services.AddSingleton<IFunctionInvocationFilter, LogFunctionFilter>();
+        builder.Services.AddSingleton<IFunctionInvocationFilter, KnowledgeBaseStoreFilter>();
         // The filters are registered as singletons in the builder's service collection, so the
         // built Kernel picks them up for every function call and prompt render.
         builder.Services.AddSingleton<IPromptRenderFilter, LogPromptFilter>();
@@ -116,9 +122,9 @@ public class KernelService : AI.Interface.IChatBackend
             settings,
             Kernel))
         {
-            // Whitespace-only chunks are neither yielded nor kept, so the stored reply can differ
-            // from the raw stream in whitespace between chunks.
-            if (!string.IsNullOrWhiteSpace(content.Content))
+            // Every non-empty chunk is yielded and kept, newlines included, so markdown paragraphs
+            // stay apart.
+            if (!string.IsNullOrEmpty(content.Content))
             {
                 fullResponse.Append(content.Content);
                 yield return content.Content;
@@ -159,12 +165,18 @@ public class KernelService : AI.Interface.IChatBackend
         // plugin.
         var knowledgeBase = new SimpleKnowledgeBase();
         var knowledgePlugin = new KnowledgeBasePlugin(knowledgeBase);
+        var importPlugin = new ImportPlugin(appController);
+        // The notifier is resolved here rather than injected, because it reaches the main view
+        // model, which itself needs this service.
+        var formPlugin = new FormRequestPlugin(services.GetRequiredService<IFormRequestNotifier>());
 
         // These plugin names are the prefixes the model and InvokeAsync use to reach the
         // functions, for example InvokeAsync("AppState", ...).
         builder.Plugins.AddFromObject(appPlugin, "AppState");
         builder.Plugins.AddFromObject(githubPlugin, "Gridding");
         builder.Plugins.AddFromObject(knowledgePlugin, "KnowledgeBase");
+        builder.Plugins.AddFromObject(importPlugin, "Import");
+        builder.Plugins.AddFromObject(formPlugin, "FormRequest");
     }
 
     /// <summary>私有 Build 方法，构建 Kernel 并获取 ChatCompletionService</summary>

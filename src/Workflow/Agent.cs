@@ -300,6 +300,7 @@ public class Agent
                 {
                     step.Status = PlanStepStatus.Failed;
                     step.ErrorMessage = result?.ErrorMessage ?? "执行失败";
+                    executionResults.Add(result ?? new ExecutionResult { IsSuccess = false, ErrorMessage = step.ErrorMessage });
 
                     contextBuilder.AppendLine($"步骤 {step.Order}: {step.Description} [失败]");
                     contextBuilder.AppendLine($"错误: {result?.ErrorMessage ?? "未知错误"}");
@@ -335,8 +336,7 @@ public class Agent
 
         finalResult.AppendLine("执行摘要：");
         finalResult.AppendLine($"总步骤数: {Plan?.Steps.Count ?? 0}");
-        // Only successful results are ever added to executionResults, so the failed count here is
-        // always 0.
+        // Failed steps are counted only when ContinueOnError let the run go on past them.
         finalResult.AppendLine($"成功步骤: {executionResults.Count(r => r.IsSuccess)}");
         finalResult.AppendLine($"失败步骤: {executionResults.Count(r => !r.IsSuccess)}");
         finalResult.AppendLine();

@@ -192,16 +192,20 @@ public class Executor
     
     private bool IsTaskComplete(string observation, ReActStep reactStep)
     {
-        // Plain substring matching. An observation such as "未完成" contains "完成" and is therefore
-        // treated as complete.
+        // Substring matching, where a keyword right after a negation does not count, so "未完成"
+        // is not completion while "已完成" is.
         var completionKeywords = new[] { "完成", "成功", "已达成", "已完成", "done", "completed", "success" };
+        var negations = new[] { "未", "没", "不", "not ", "un" };
         var lowerObservation = observation.ToLower();
         
         foreach (var keyword in completionKeywords)
         {
-            if (lowerObservation.Contains(keyword.ToLower()))
+            for (var index = lowerObservation.IndexOf(keyword, StringComparison.Ordinal); index >= 0; index = lowerObservation.IndexOf(keyword, index + 1, StringComparison.Ordinal))
             {
-                return true;
+                if (!negations.Any(n => lowerObservation[..index].EndsWith(n, StringComparison.Ordinal)))
+                {
+                    return true;
+                }
             }
         }
 

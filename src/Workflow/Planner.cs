@@ -87,8 +87,8 @@ public class Planner
                     };
 
                     // A step element without "description" throws, and the catch turns that into a
-                    // JSON parse failure. Steps added before that point stay in the plan and carry
-                    // into the list parser, and the list parser keeps numbering from 1.
+                    // JSON parse failure. Steps added before that point are removed there, so the
+                    // list parser starts from an empty plan.
                     var desc = stepElement.GetProperty("description");
                     step.Description = desc.GetString() ?? string.Empty;
                     plan.Steps.Add(step);
@@ -100,7 +100,7 @@ public class Planner
         }
         catch
         {
-            // ignored
+            plan.Steps.Clear();
         }
 
         return false;
@@ -141,7 +141,6 @@ public class Planner
             }
         }
 
-        // May also be true because of steps left behind by an earlier partial JSON parse.
         return plan.Steps.Count > 0;
     }
     

@@ -1,0 +1,322 @@
+using System.Collections.ObjectModel;
+using System.Text;
+using AI.AgentIntegration;
+using AI.Interface;
+using AI.Models;
+using AI.Models.Form;
+using AI.Models.SpecialMessages;
+using AI.Models.Store;
+using AI.Service;
+using AI.Utils;
+using AI.Workflow;
+using Avalonia.Platform.Storage;
+using Avalonia.Threading;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.SemanticKernel.ChatCompletion;
+
+namespace AI.ViewModels;
+
+public partial class MainWindowViewModel : ViewModelBase
+{
+    private readonly ChatSessionManager _sessionManager;
+    private readonly IChatBackend _chatBackend;
+    private readonly SessionStorage _sessionStorage;
+    private readonly IFormRegistry _formRegistry;
+
+    /// <summary>
+    /// The store entry behind each shown special message, by message id, so a message that
+    /// changes is written back into its session.
+    /// </summary>
+    private readonly Dictionary<string, (ChatSession Session, SpecialConversationEntry Entry)> _specialEntries = new();
+
+    public ObservableCollection<ChatSessionItemViewModel> Sessions { get; } = new();
+    public ObservableCollection<ChatMessageModel> ChatMessages { get; } = new();
+    public ObservableCollection<PendingFileModel> PendingFiles { get; } = new();
+
+    [ObservableProperty]
+    private ChatSessionItemViewModel? _selectedSessionItem;
+
+    [ObservableProperty]
+    private string _chatInput = string.Empty;
+
+    /// <summary>
+    /// 0 is Ask, 1 is Workflow, in the order of WorkflowMode.
+    /// </summary>
+    [ObservableProperty]
+    private int _currentWorkflowModeIndex;
+
+    public event Action? RequestScrollToBottom;
+    public event Func<Task<IReadOnlyList<IStorageFile>>>? RequestFileSelection;
+
+    public MainWindowViewModel(ChatSessionManager sessionManager, IChatBackend chatBackend, SessionStorage sessionStorage,
+        IMessageNotifier messageNotifier, IFormRegistry formRegistry)
+    {
+        _sessionManager = sessionManager;
+        _chatBackend = chatBackend;
+        _sessionStorage = sessionStorage;
+        _formRegistry = formRegistry;
+
+        _sessionManager.SessionsChanged += (_, _) => RefreshSessions();
+        _sessionManager.CurrentSessionChanged += (_, session) => ShowSession(session);
+        // Tool calls arrive on the model's thread.
+        messageNotifier.ToolCallReceived += (_, message) =>
+            Dispatcher.UIThread.Post(() => AddMessage(new ChatMessageModel(AuthorType.Tool, message)));
+
+        foreach (var session in _sessionStorage.LoadAll())
+        {
+            Track(session);
+            _sessionManager.AddSession(session);
+        }
+        if (_sessionManager.SessionCount == 0)
+            CreateNewSession();
+        else
+            _sessionManager.CurrentSession = _sessionManager.GetAllSessions().First();
+    }
+
+    [RelayCommand]
+    private void CreateNewSession() => Track(_sessionManager.CreateSession());
+
+    [RelayCommand]
+    private void DeleteSession(string sessionId)
+    {
+        _sessionManager.DeleteSession(sessionId);
+        _sessionStorage.Delete(sessionId);
+    }
+
+    [RelayCommand]
+    private async Task AddPendingFile()
+    {
+        if (RequestFileSelection == null) return;
+        foreach (var file in await RequestFileSelection())
+        {
+            var properties = await file.GetBasicPropertiesAsync();
+            PendingFiles.Add(new PendingFileModel { StorageFile = file, Size = (long)(properties.Size ?? 0) });
+        }
+    }
+
+    [RelayCommand]
+    private void RemovePendingFile(PendingFileModel file) => PendingFiles.Remove(file);
+
+    [RelayCommand]
+    private async Task SendMessage()
+    {
+        var input = ChatInput.Trim();
+        if (input.Length == 0 && PendingFiles.Count == 0) return;
+
+        var session = _sessionManager.CurrentSession;
+        if (session == null)
+        {
+            CreateNewSession();
+            session = _sessionManager.CurrentSession!;
+        }
+        var files = PendingFiles.ToList();
+        ChatInput = string.Empty;
+        PendingFiles.Clear();
+
+        if (input.Length > 0)
+            AddMessage(new ChatMessageModel(AuthorType.User, input));
+        // The model reads the attached files from their full paths.
+        var prompt = new StringBuilder(input);
+        foreach (var file in files)
+        {
+            var path = file.StorageFile.TryGetLocalPath() ?? file.Name;
+            AddMessage(new ChatMessageModel(AuthorType.User, string.Empty)
+            {
+                Type = MessageType.File,
+                FileName = file.Name,
+                FilePath = path,
+                FileSize = file.Size
+            });
+            prompt.AppendLine().Append("附件：").Append(path);
+        }
+
+        // Set inside this call, so the session reaches the model's tools and resets afterwards.
+        CurrentSessionContext.Current = session;
+        if (session.WorkflowMode == WorkflowMode.Workflow)
+            await RunWorkflowAsync(prompt.ToString().Trim(), session);
+        else
+            await AskAsync(prompt.ToString().Trim(), session);
+    }
+
+    private async Task AskAsync(string prompt, ChatSession session)
+    {
+        var reply = new ChatMessageModel(AuthorType.AI, string.Empty);
+        AddMessage(reply);
+        try
+        {
+            await foreach (var chunk in _chatBackend.AskStreamAsync(prompt, session))
+            {
+                reply.Message += chunk;
+                UpdateTitle(session);
+                RequestScrollToBottom?.Invoke();
+            }
+        }
+        catch (Exception ex)
+        {
+            reply.Message += ex.Message;
+        }
+        UpdateTitle(session);
+    }
+
+    private async Task RunWorkflowAsync(string goal, ChatSession session)
+    {
+        session.AddUserMessage(goal);
+        UpdateTitle(session);
+
+        var agent = new Agent(_chatBackend);
+        var status = new WorkflowStatusMessage();
+        agent.PlanCompleted += (_, e) => Dispatcher.UIThread.Invoke(() =>
+        {
+            status.Steps = Agent.ConvertPlanToStepModels(e.Plan);
+            AddSpecialMessage(status, SpecialMessageTypes.WorkflowStatus, session);
+        });
+        agent.StepStatusUpdated += (_, e) => Dispatcher.UIThread.Invoke(() => UpdateStep(status, e.Step));
+        agent.StepThoughtUpdated += (_, e) => Dispatcher.UIThread.Invoke(() =>
+        {
+            var step = status.Steps.FirstOrDefault(s => s.Id == e.Step.Id);
+            if (step != null) step.Thought = e.Thought;
+        });
+
+        try
+        {
+            var result = await agent.ExecuteAsync(goal);
+            session.AddAssistantMessage(result);
+            AddMessage(new ChatMessageModel(AuthorType.AI, result));
+        }
+        catch (Exception ex)
+        {
+            // The step that stopped the run raises no status event of its own.
+            if (agent.GetCurrentStep() is { } failed)
+                UpdateStep(status, failed);
+            AddMessage(new ChatMessageModel(AuthorType.AI, $"工作流执行失败：{ex.Message}"));
+        }
+    }
+
+    /// <summary>
+    /// A step reported while still Pending is the one about to run, so it shows as running.
+    /// </summary>
+    private void UpdateStep(WorkflowStatusMessage status, PlanStep planStep)
+    {
+        var step = status.Steps.FirstOrDefault(s => s.Id == planStep.Id);
+        if (step == null) return;
+        var converted = Agent.ConvertToWorkflowStepModel(planStep);
+        step.Status = planStep.Status == PlanStepStatus.Pending ? WorkflowStepStatus.Running : converted.Status;
+        step.OutputResult = converted.OutputResult;
+        SaveSpecialMessage(status);
+    }
+
+    public void AddFormMessage(FormDefinition definition, ChatSession? session)
+        => AddSpecialMessage(new FormRequestMessage(definition), SpecialMessageTypes.Form, session);
+
+    public void AddXyzLoadCardMessage(ChatSession? session)
+        => AddSpecialMessage(new XyzLoadCardMessage(), SpecialMessageTypes.XyzLoadCard, session);
+
+    public void AddGriddingParamCardMessage(ChatSession? session)
+        => AddSpecialMessage(new GriddingParamCardMessage(), SpecialMessageTypes.GriddingParamCard, session);
+
+    public void AddWellPointLoadCardMessage(ChatSession? session)
+        => AddSpecialMessage(new WellPointLoadCardMessage(), SpecialMessageTypes.WellPointLoadCard, session);
+
+    /// <summary>
+    /// Puts the message into the session's store, and into the chat when that session is shown.
+    /// Without a session it goes to the current one.
+    /// </summary>
+    private void AddSpecialMessage(ISpecialMessage message, string type, ChatSession? session)
+    {
+        session ??= _sessionManager.CurrentSession;
+        if (session == null) return;
+        session.AppendSpecialEntry(type, SpecialMessageSerializer.Serialize(message));
+        var entry = (SpecialConversationEntry)session.Store.Entries[^1];
+        if (session == _sessionManager.CurrentSession)
+            ShowSpecialMessage(message, session, entry);
+        else
+            _specialEntries[message.Id] = (session, entry);
+    }
+
+    private void ShowSpecialMessage(ISpecialMessage message, ChatSession session, SpecialConversationEntry entry)
+    {
+        _specialEntries[message.Id] = (session, entry);
+        AddMessage(new ChatMessageModel(AuthorType.AI, string.Empty)
+        {
+            Type = message is WorkflowStatusMessage ? MessageType.WorkflowStatus : MessageType.Text,
+            SpecialContent = message
+        });
+    }
+
+    /// <summary>
+    /// Writes the message's current state over its store entry and saves its session.
+    /// </summary>
+    private void SaveSpecialMessage(ISpecialMessage message)
+    {
+        if (!_specialEntries.TryGetValue(message.Id, out var saved)) return;
+        saved.Entry.Payload = SpecialMessageSerializer.Serialize(message);
+        _sessionStorage.Save(saved.Session);
+    }
+
+    private void AddMessage(ChatMessageModel message)
+    {
+        ChatMessages.Add(message);
+        RequestScrollToBottom?.Invoke();
+    }
+
+    /// <summary>
+    /// Saves the session whenever its store changes.
+    /// </summary>
+    private void Track(ChatSession session)
+    {
+        session.Store.StoreChanged += (_, _) => _sessionStorage.Save(session);
+    }
+
+    private void RefreshSessions()
+    {
+        Sessions.Clear();
+        foreach (var session in _sessionManager.GetAllSessions())
+            Sessions.Add(new ChatSessionItemViewModel(session.Id, session.Title));
+        SelectedSessionItem = Sessions.FirstOrDefault(i => i.Id == _sessionManager.CurrentSession?.Id);
+    }
+
+    private void UpdateTitle(ChatSession session)
+    {
+        var item = Sessions.FirstOrDefault(i => i.Id == session.Id);
+        if (item != null) item.Title = session.Title;
+    }
+
+    /// <summary>
+    /// Rebuilds the bubbles from the session's store. Knowledge-base entries only feed the model.
+    /// </summary>
+    private void ShowSession(ChatSession? session)
+    {
+        ChatMessages.Clear();
+        SelectedSessionItem = Sessions.FirstOrDefault(i => i.Id == session?.Id);
+        if (session == null) return;
+        CurrentWorkflowModeIndex = (int)session.WorkflowMode;
+
+        foreach (var entry in session.Store.Entries)
+        {
+            if (entry is TextConversationEntry text)
+            {
+                if (text.Role == AuthorRole.User || text.Role == AuthorRole.Assistant)
+                    AddMessage(new ChatMessageModel(text.Role == AuthorRole.User ? AuthorType.User : AuthorType.AI, text.Content));
+            }
+            else if (entry is SpecialConversationEntry special && special.Type != SpecialMessageTypes.KnowledgeBase
+                && SpecialMessageDeserializer.Deserialize(special.Type, special.Payload, _formRegistry) is { } message)
+            {
+                ShowSpecialMessage(message, session, special);
+            }
+        }
+    }
+
+    partial void OnSelectedSessionItemChanged(ChatSessionItemViewModel? value)
+    {
+        if (value != null) _sessionManager.SwitchToSession(value.Id);
+    }
+
+    partial void OnCurrentWorkflowModeIndexChanged(int value)
+    {
+        var session = _sessionManager.CurrentSession;
+        if (session == null || session.WorkflowMode == (WorkflowMode)value) return;
+        session.WorkflowMode = (WorkflowMode)value;
+        _sessionStorage.Save(session);
+    }
+}

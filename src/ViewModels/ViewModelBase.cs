@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace AI.ViewModels;
+
+public abstract class ViewModelBase : ObservableObject
+{
+}

@@ -1,0 +1,9 @@
+namespace AI.Workflow;
+
+public enum WorkflowStatus
+{
+    NotStarted,
+    Running,
+    Completed,
+    Failed
+}
