@@ -4,6 +4,8 @@ using AI;
 using AI.AgentIntegration;
 using AI.Interface;
 using AI.Models;
+using AI.Models.SpecialMessages;
+using AI.Utils;
 using AI.Service;
 using AI.Tests;
 using AI.ViewModels;
@@ -81,6 +83,15 @@ public sealed class Chat
     }
 
     public ChatSession Current => Services.GetRequiredService<ChatSessionManager>().CurrentSession!;
+
+    /// <summary>
+    /// Puts a one-step workflow status card into the session, as a Workflow run does.
+    /// </summary>
+    public void AddWorkflowCard(ChatSession session)
+    {
+        var card = new WorkflowStatusMessage { Steps = [new WorkflowStepModel { Id = "s1", DisplayName = "加载文件", Order = 1 }] };
+        session.AppendSpecialEntry(SpecialMessageTypes.WorkflowStatus, SpecialMessageSerializer.Serialize(card));
+    }
 
     public async Task SendAsync(string text)
     {
