@@ -13,6 +13,7 @@ using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Microsoft.SemanticKernel;
 using Microsoft.SemanticKernel.ChatCompletion;
 
 namespace AI.ViewModels;
@@ -261,10 +262,12 @@ public partial class MainWindowViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Saves the session whenever its store changes.
+    /// Starts the session's model history with the guide prompt, which is not saved, and saves the
+    /// session whenever its store changes.
     /// </summary>
     private void Track(ChatSession session)
     {
+        session.History.Insert(0, new ChatMessageContent(AuthorRole.System, AppPrompt.InteractiveGuidePrompt));
         session.Store.StoreChanged += (_, _) => _sessionStorage.Save(session);
     }
 

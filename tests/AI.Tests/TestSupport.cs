@@ -17,6 +17,8 @@ using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(TestAppBuilder))]
 [assembly: AssemblyFixture(typeof(LlmStubFixture))]
+// The host stand-in is one instance for the whole app, so tests that use it take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace AI.Tests;
 
