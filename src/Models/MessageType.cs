@@ -7,5 +7,9 @@ public enum MessageType
 {
     Text,
     File,
-    WorkflowStatus
+    WorkflowStatus,
+    XyzLoadCard,
+    GriddingParamCard,
+    WellPointLoadCard,
+    Form
 }

@@ -15,6 +15,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.SemanticKernel;
 using Microsoft.SemanticKernel.ChatCompletion;
+using Newtonsoft.Json.Linq;
 
 namespace AI.ViewModels;
 
@@ -240,9 +241,189 @@ public partial class MainWindowViewModel : ViewModelBase
         _specialEntries[message.Id] = (session, entry);
         AddMessage(new ChatMessageModel(AuthorType.AI, string.Empty)
         {
-            Type = message is WorkflowStatusMessage ? MessageType.WorkflowStatus : MessageType.Text,
+            Type = message switch
+            {
+                WorkflowStatusMessage => MessageType.WorkflowStatus,
+                XyzLoadCardMessage => MessageType.XyzLoadCard,
+                GriddingParamCardMessage => MessageType.GriddingParamCard,
+                WellPointLoadCardMessage => MessageType.WellPointLoadCard,
+                FormRequestMessage => MessageType.Form,
+                _ => MessageType.Text
+            },
             SpecialContent = message
         });
+        // The gridding card loads its parameters itself once it is shown.
+        if (message is GriddingParamCardMessage { Phase: GriddingParamCardPhase.Loading } card)
+            _ = LoadGriddingParametersAsync(card);
+    }
+
+    /// <summary>
+    /// The host application's controller, or the placeholder that refuses every action.
+    /// </summary>
+    private static IAppController Host => AppControllerHolder.Instance ?? new NoOpAppController();
+
+    private static Task<AppActionResult> SubmitAsync(string target, Dictionary<string, object?> values)
+        => Enum.TryParse<AppActionType>(target, out var type)
+            ? Host.ExecuteAsync(AppAction.CreateAction(type, values))
+            : Task.FromResult(AppActionResult.Fail($"未知的提交目标：{target}"));
+
+    [RelayCommand]
+    private async Task BrowseCardFile(ISpecialMessage card)
+    {
+        if (RequestFileSelection == null) return;
+        var file = (await RequestFileSelection()).FirstOrDefault();
+        if (file == null) return;
+        var path = file.TryGetLocalPath() ?? file.Name;
+        if (card is XyzLoadCardMessage xyz) xyz.FilePath = path;
+        if (card is WellPointLoadCardMessage wells) wells.FilePath = path;
+    }
+
+    [RelayCommand]
+    private Task LoadCardFile(ISpecialMessage card) => card switch
+    {
+        XyzLoadCardMessage xyz => LoadXyzFileAsync(xyz),
+        WellPointLoadCardMessage wells => LoadWellPointsAsync(wells),
+        _ => Task.CompletedTask
+    };
+
+    [RelayCommand]
+    private Task ConfirmCard(ISpecialMessage card) => card switch
+    {
+        XyzLoadCardMessage xyz => ConfirmXyzColumnsAsync(xyz),
+        WellPointLoadCardMessage wells => ConfirmWellPointsAsync(wells),
+        _ => Task.CompletedTask
+    };
+
+    /// <summary>
+    /// Loads the file, then offers one choice of the available columns per required column, with
+    /// the table preview. A failure shows the host's message and keeps the phase.
+    /// </summary>
+    private async Task LoadXyzFileAsync(XyzLoadCardMessage card)
+    {
+        card.IsLoading = true;
+        var loaded = await Host.ExecuteAsync(AppAction.CreateLoadXyz(card.FilePath));
+        var columns = loaded.Success ? await Host.ExecuteAsync(AppAction.CreateAction(AppActionType.GriddingModuleGetColumns)) : loaded;
+        var preview = columns.Success ? await Host.ExecuteAsync(AppAction.CreateAction(AppActionType.GriddingModulePreviewData)) : columns;
+        card.IsLoading = false;
+        if (!preview.Success)
+        {
+            card.StatusMessage = preview.Message ?? string.Empty;
+            SaveSpecialMessage(card);
+            return;
+        }
+
+        var available = JObject.Parse(columns.Message ?? "{}");
+        var options = available["可用列"]?.Values<string>().OfType<string>().ToList() ?? [];
+        var fields = (available["必须列"]?.Values<string>().OfType<string>() ?? [])
+            .Select(required => new FormField { Id = required, Label = required, Type = FormFieldType.Choice, Options = options, Required = true })
+            .ToList();
+        card.ColumnMatchFields.Clear();
+        foreach (var field in fields)
+        {
+            card.ColumnMatchFields.Add(new FormFieldEntry
+            {
+                Id = field.Id,
+                Label = field.Label,
+                Type = field.Type,
+                Options = options,
+                Required = true,
+                CurrentValue = options.FirstOrDefault(o => string.Equals(o, field.Id, StringComparison.OrdinalIgnoreCase)) ?? string.Empty
+            });
+        }
+        card.ColumnMatchDefinition = new FormDefinition
+        {
+            Id = "gridding-match-columns",
+            Title = "列头匹配",
+            SubmitTarget = nameof(AppActionType.GriddingModuleMatchColumns),
+            SubmitLabel = card.MatchButtonLabel,
+            Fields = fields
+        };
+        card.TablePreview = preview.Data as TableDataMessage;
+        card.StatusMessage = loaded.Message ?? string.Empty;
+        card.Phase = XyzLoadPhase.FileLoaded;
+        SaveSpecialMessage(card);
+    }
+
+    /// <summary>
+    /// Submits the chosen columns, then imports the points through them, so the data is ready for
+    /// gridding when the card completes.
+    /// </summary>
+    private async Task ConfirmXyzColumnsAsync(XyzLoadCardMessage card)
+    {
+        var result = await SubmitAsync(card.ColumnMatchDefinition?.SubmitTarget ?? nameof(AppActionType.GriddingModuleMatchColumns),
+            card.ColumnMatchFields.ToDictionary(f => f.Id, f => (object?)f.CurrentValue));
+        if (result.Success)
+            result = await Host.ExecuteAsync(AppAction.CreateAction(AppActionType.GriddingModuleImport));
+        card.StatusMessage = result.Message ?? string.Empty;
+        if (result.Success)
+            card.Phase = XyzLoadPhase.Completed;
+        SaveSpecialMessage(card);
+    }
+
+    private async Task LoadWellPointsAsync(WellPointLoadCardMessage card)
+    {
+        card.IsLoading = true;
+        var result = await Host.ExecuteAsync(AppAction.CreateImportWellPoints(card.FilePath));
+        card.IsLoading = false;
+        card.StatusMessage = result.Message ?? string.Empty;
+        if (result.Success)
+        {
+            card.TablePreview = result.Data as TableDataMessage;
+            card.Phase = WellPointLoadPhase.FileLoaded;
+        }
+        SaveSpecialMessage(card);
+    }
+
+    private Task ConfirmWellPointsAsync(WellPointLoadCardMessage card)
+    {
+        card.Phase = WellPointLoadPhase.Completed;
+        SaveSpecialMessage(card);
+        return Task.CompletedTask;
+    }
+
+    private async Task LoadGriddingParametersAsync(GriddingParamCardMessage card)
+    {
+        var result = await Host.ExecuteAsync(AppAction.CreateAction(AppActionType.GriddingModuleGetParameters));
+        if (result.Success)
+        {
+            var parameters = new ParameterSetMessage();
+            parameters.LoadFromJson(result.Message ?? string.Empty);
+            foreach (var item in parameters.Items)
+                card.Items.Add(item);
+        }
+        card.StatusMessage = result.Success ? string.Empty : result.Message ?? string.Empty;
+        card.Phase = result.Success ? GriddingParamCardPhase.Ready : GriddingParamCardPhase.Error;
+        SaveSpecialMessage(card);
+    }
+
+    /// <summary>
+    /// Hands the edited parameters to the host, then makes the map.
+    /// </summary>
+    [RelayCommand]
+    private async Task GenerateGrid(GriddingParamCardMessage card)
+    {
+        card.Phase = GriddingParamCardPhase.Generating;
+        var values = new JObject();
+        foreach (var item in card.Items)
+            values[item.Name] = item.ValueText;
+        var result = await Host.ExecuteAsync(AppAction.CreateSetParameters(values.ToString()));
+        if (result.Success)
+            result = await Host.ExecuteAsync(AppAction.CreateAction(AppActionType.GriddingModuleRun));
+        card.StatusMessage = result.Message ?? string.Empty;
+        card.Phase = result.Success ? GriddingParamCardPhase.Done : GriddingParamCardPhase.Error;
+        SaveSpecialMessage(card);
+    }
+
+    /// <summary>
+    /// Runs the action the form's definition names with the form's values; the submit label shows
+    /// the outcome.
+    /// </summary>
+    [RelayCommand]
+    private async Task SubmitForm(FormRequestMessage form)
+    {
+        var result = await SubmitAsync(form.Definition.SubmitTarget, new Dictionary<string, object?>(form.GetValues()!));
+        form.SubmitLabel = result.Success ? $"已提交：{result.Message}" : $"提交失败：{result.Message}";
+        SaveSpecialMessage(form);
     }
 
     /// <summary>
