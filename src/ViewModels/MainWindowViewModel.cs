@@ -150,7 +150,6 @@ public partial class MainWindowViewModel : ViewModelBase
             await foreach (var chunk in _chatBackend.AskStreamAsync(prompt, session))
             {
                 reply.Message += chunk;
-                UpdateTitle(session);
                 RequestScrollToBottom?.Invoke();
             }
         }
