@@ -313,22 +313,18 @@ public partial class MainWindowViewModel : ViewModelBase
 
         var available = JObject.Parse(columns.Message ?? "{}");
         var options = available["可用列"]?.Values<string>().OfType<string>().ToList() ?? [];
+        // A required column preselects the available column of the same name.
         var fields = (available["必须列"]?.Values<string>().OfType<string>() ?? [])
-            .Select(required => new FormField { Id = required, Label = required, Type = FormFieldType.Choice, Options = options, Required = true })
-            .ToList();
-        card.ColumnMatchFields.Clear();
-        foreach (var field in fields)
-        {
-            card.ColumnMatchFields.Add(new FormFieldEntry
+            .Select(required => new FormField
             {
-                Id = field.Id,
-                Label = field.Label,
-                Type = field.Type,
+                Id = required,
+                Label = required,
+                Type = FormFieldType.Choice,
                 Options = options,
                 Required = true,
-                CurrentValue = options.FirstOrDefault(o => string.Equals(o, field.Id, StringComparison.OrdinalIgnoreCase)) ?? string.Empty
-            });
-        }
+                DefaultValue = options.FirstOrDefault(o => string.Equals(o, required, StringComparison.OrdinalIgnoreCase))
+            })
+            .ToList();
         card.ColumnMatchDefinition = new FormDefinition
         {
             Id = "gridding-match-columns",
@@ -337,6 +333,10 @@ public partial class MainWindowViewModel : ViewModelBase
             SubmitLabel = card.MatchButtonLabel,
             Fields = fields
         };
+        // The form card's own conversion turns the definition's fields into editable entries.
+        card.ColumnMatchFields.Clear();
+        foreach (var entry in new FormRequestMessage(card.ColumnMatchDefinition).FieldsWithValues)
+            card.ColumnMatchFields.Add(entry);
         card.TablePreview = preview.Data as TableDataMessage;
         card.StatusMessage = loaded.Message ?? string.Empty;
         card.Phase = XyzLoadPhase.FileLoaded;
