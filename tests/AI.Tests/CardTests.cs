@@ -7,14 +7,12 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using static AI.Tests.TestData;
 
 namespace AI.Tests;
 
 public class CardTests
 {
-    private static readonly string Points = Path.Combine(AppContext.BaseDirectory, "Data", "points.csv");
-    private static readonly string Wells = Path.Combine(AppContext.BaseDirectory, "Data", "wells.csv");
-
     private static T Card<T>(Chat chat) => chat.ViewModel.ChatMessages.Select(m => m.SpecialContent).OfType<T>().Last();
 
     [AvaloniaFact]

@@ -64,6 +64,15 @@ public sealed class LlmStubFixture : IDisposable
 }
 
 /// <summary>
+/// The sample files copied beside the tests.
+/// </summary>
+public static class TestData
+{
+    public static readonly string Points = Path.Combine(AppContext.BaseDirectory, "Data", "points.csv");
+    public static readonly string Wells = Path.Combine(AppContext.BaseDirectory, "Data", "wells.csv");
+}
+
+/// <summary>
 /// The chat as App builds it, over a sessions folder of its own; a test may swap the backend.
 /// </summary>
 public sealed class Chat

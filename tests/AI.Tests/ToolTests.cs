@@ -10,14 +10,12 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.SemanticKernel;
 using Microsoft.SemanticKernel.ChatCompletion;
 using Xunit;
+using static AI.Tests.TestData;
 
 namespace AI.Tests;
 
 public class ToolTests
 {
-    private static readonly string Points = Path.Combine(AppContext.BaseDirectory, "Data", "points.csv");
-    private static readonly string Wells = Path.Combine(AppContext.BaseDirectory, "Data", "wells.csv");
-
     private static Task<string> Invoke(Chat chat, string plugin, string function, KernelArguments? arguments = null)
         => ((KernelService)chat.Services.GetRequiredService<IChatBackend>()).InvokeAsync(plugin, function, arguments);
 
