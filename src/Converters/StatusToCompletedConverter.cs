@@ -13,16 +13,15 @@ namespace AI.Converters
     {
         /// <summary>
         /// Feeds IsVisible of the step check mark in WorkflowStatusTemplate, so the mark appears
-        /// only for the three listed states.
+        /// only for the two complete states.
         /// </summary>
         public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
         {
             if (value is MessageFunContent.WorkflowStatus status)
             {
-                // True only during active states (Start, Start(Tool Call), QA Session Start)
-                return status == MessageFunContent.WorkflowStatus.Start ||
-                       status == MessageFunContent.WorkflowStatus.StartToolCall ||
-                       status == MessageFunContent.WorkflowStatus.QASessionStart;
+                // True only for the complete states (Complete, Complete(All Done))
+                return status == MessageFunContent.WorkflowStatus.Complete ||
+                       status == MessageFunContent.WorkflowStatus.CompleteAllDone;
             }
             // Null or non-status values give false and hide the mark.
             return false;

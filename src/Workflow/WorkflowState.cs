@@ -137,12 +137,10 @@ public class WorkflowState : ICloneable
     /// <returns>新的状态快照（深拷贝）</returns>
     public object Clone()
     {
-        // 使用 JSON 序列化进行深拷贝
-        // 会丢失类型信息，但可以确保完全深拷贝，不会共享引用
+        // 使用 JSON 序列化进行深拷贝，不会共享引用
         var json = JsonSerializer.Serialize(_slots);
-        // After this round trip the values are no longer their original types; they come back as
-        // JsonElement. Get on a cloned state will throw InvalidCastException for the original
-        // type, and TryGet will return false.
+        // The round trip gives JsonElement values; each is read back below as its original type,
+        // so Get and TryGet on the clone work as on this state.
         var deepCopiedSlots = JsonSerializer.Deserialize<Dictionary<string, object>>(json);
 
         var cloned = new WorkflowState
@@ -157,7 +155,7 @@ public class WorkflowState : ICloneable
         {
             foreach (var kvp in deepCopiedSlots)
             {
-                cloned._slots[kvp.Key] = kvp.Value;
+                cloned._slots[kvp.Key] = ((JsonElement)kvp.Value).Deserialize(_slots[kvp.Key].GetType())!;
             }
         }
 

@@ -29,7 +29,10 @@ public class CardTests
         Assert.Equal((XyzLoadPhase.SelectFile, $"文件不存在：{Points}.missing"), (card.Phase, card.StatusMessage));
 
         card.FilePath = Points;
+        var hints = new List<bool>();
+        card.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(card.ShowLoadingHint)) hints.Add(card.ShowLoadingHint); };
         await chat.ViewModel.LoadCardFileCommand.ExecuteAsync(card);
+        Assert.Equal([true, false], hints);
         Assert.Equal(XyzLoadPhase.FileLoaded, card.Phase);
         Assert.Equal(["east", "north", "depth", "name"], card.TablePreview!.ColumnNames);
         Assert.Equal(5, card.TablePreview.Rows.Count);
@@ -104,8 +107,11 @@ public class CardTests
         var card = Card<WellPointLoadCardMessage>(chat);
         Assert.Equal(MessageType.WellPointLoadCard, chat.ViewModel.ChatMessages[^1].Type);
         card.FilePath = Wells;
+        var hints = new List<bool>();
+        card.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(card.ShowLoadingHint)) hints.Add(card.ShowLoadingHint); };
 
         await chat.ViewModel.LoadCardFileCommand.ExecuteAsync(card);
+        Assert.Equal([true, false], hints);
         Assert.Equal(WellPointLoadPhase.FileLoaded, card.Phase);
         Assert.Equal(["W1", "1", "2"], card.TablePreview!.Rows[0].Cells);
         Assert.StartsWith("已导入 2 条井点记录", card.StatusMessage);
@@ -144,7 +150,8 @@ public class CardTests
                 new FormField { Id = "flag", Type = FormFieldType.Boolean, DefaultValue = "是" },
                 new FormField { Id = "no", Type = FormFieldType.Boolean, DefaultValue = "TRUE" },
                 new FormField { Id = "tags", Type = FormFieldType.MultiSelect, DefaultValue = "a, b,,c", Options = ["a", "c", "d"] },
-                new FormField { Id = "name", Type = FormFieldType.Text, DefaultValue = "  井1  " }
+                new FormField { Id = "name", Type = FormFieldType.Text, DefaultValue = "  井1  " },
+                new FormField { Id = "picked", Type = FormFieldType.MultiSelect, DefaultValue = new List<string> { "a" }, Options = ["a", "b"] }
             ]
         });
 
@@ -153,6 +160,7 @@ public class CardTests
         Assert.Equal(["a", "b", "c"], tags.SelectedValues);
         Assert.Equal([true, true, false], tags.MultiSelectOptions.Select(o => o.IsSelected));
         tags.MultiSelectOptions[2].IsSelected = true;
+        form.FieldsWithValues[6].MultiSelectOptions[0].IsSelected = false;
 
         var values = form.GetValues();
         Assert.Equal(2.5, values["count"]);
@@ -161,6 +169,7 @@ public class CardTests
         Assert.Equal(false, values["no"]);
         Assert.Equal(["a", "b", "c", "d"], (List<string>)values["tags"]);
         Assert.Equal("井1", values["NAME"]);
+        Assert.Empty((List<string>)values["picked"]);
     }
 
     [Fact]
@@ -190,5 +199,8 @@ public class CardTests
             ],
             parameters.Items.Select(i => (i.Name, i.FieldType, i.Options.Count)));
         Assert.Equal("true", parameters.Items[6].ValueText);
+
+        parameters.LoadFromJson("幂: { value: 3, description: 权重 }");
+        Assert.Equal([("幂", "3")], parameters.Items.Select(i => (i.Name, i.ValueText)));
     }
 }

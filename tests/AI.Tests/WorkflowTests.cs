@@ -130,4 +130,14 @@ public class WorkflowTests
         Assert.Equal(WorkflowStatus.Failed, agent.Status);
         Assert.DoesNotContain(backend.Prompts, p => p.Contains("当前步骤：b"));
     }
+
+    [Fact]
+    public void AClonedStateKeepsItsValuesTypedAndApart()
+    {
+        var state = new WorkflowState { WorkflowId = "w" };
+        state.Set("steps", new List<string> { "a" });
+        var clone = (WorkflowState)state.Clone();
+        state.Get<List<string>>("steps").Add("b");
+        Assert.Equal(["a"], clone.Get<List<string>>("steps"));
+    }
 }

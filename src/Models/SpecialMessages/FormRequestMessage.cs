@@ -61,8 +61,10 @@ public class FormRequestMessage : ISpecialMessage, INotifyPropertyChanged
                 else if (f.DefaultValue is System.Collections.IEnumerable ienum && !(f.DefaultValue is string))
                 {
                     // Strings skip this branch, since enumerating one would add single characters.
+                    // CurrentValue would hold the list's type name, so it is left empty.
                     foreach (var obj in ienum)
                         entry.SelectedValues.Add(obj?.ToString() ?? string.Empty);
+                    entry.CurrentValue = string.Empty;
                 }
                 else if (f.DefaultValue is string s && !string.IsNullOrEmpty(s))
                 {

@@ -71,10 +71,10 @@ public class ParameterSetMessage : ISpecialMessage, INotifyPropertyChanged
 
             // 若只有一个键且值为字典，视为 "ParameterTypes: { key: {...}, ... }"，解包内层
             IEnumerable<KeyValuePair<string, object>> entries = all;
-            // A single top-level key whose value is a mapping is treated as a wrapper, and its
-            // inner keys become the parameter names. Inner keys are converted with ToString, and a
-            // null key becomes empty and is skipped below.
-            if (all.Count == 1)
+            // A single top-level key whose value is a mapping without a "value" key is treated as a
+            // wrapper, and its inner keys become the parameter names. Inner keys are converted with
+            // ToString, and a null key becomes empty and is skipped below.
+            if (all.Count == 1 && !TryGetValueIgnoreCase(all.Values.First(), "value", out _))
             {
                 var inner = all.Values.First();
                 if (inner is Dictionary<object, object> innerDictObj)

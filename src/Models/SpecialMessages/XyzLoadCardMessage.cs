@@ -53,9 +53,9 @@ public class XyzLoadCardMessage : ISpecialMessage, INotifyPropertyChanged
     public bool IsLoading
     {
         get => _isLoading;
-        // While loading, the load buttons are hidden and file input is locked. Both flags are
-        // refreshed on every real change.
-        set { if (SetProperty(ref _isLoading, value)) { OnPropertyChanged(nameof(ShowLoadButtons)); OnPropertyChanged(nameof(IsFileInputEnabled)); } }
+        // While loading, the load buttons are hidden, file input is locked and the loading hint
+        // shows. All three flags are refreshed on every real change.
+        set { if (SetProperty(ref _isLoading, value)) { OnPropertyChanged(nameof(ShowLoadButtons)); OnPropertyChanged(nameof(IsFileInputEnabled)); OnPropertyChanged(nameof(ShowLoadingHint)); } }
     }
 
     public string StatusMessage
