@@ -110,7 +110,7 @@ public class GriddingPlugin
             var parametersDict = new Dictionary<string, object> { ["parameters"] = parameters };
             var action = AppAction.CreateAction(AppActionType.GriddingModuleSetParameters, parametersDict);
             var result = await controller.ExecuteAsync(action);
-            return result.Message ?? "设置参数完成";
+            return result.Message ?? (result.Success ? "设置参数完成" : "设置参数失败");
         }
         catch (Exception ex)
         {

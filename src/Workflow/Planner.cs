@@ -73,7 +73,7 @@ public class Planner
             // discarded.
             var jsonMatch = Regex.Match(response, @"\{[\s\S]*\}");
             if (!jsonMatch.Success) return false;
-            var json = System.Text.Json.JsonDocument.Parse(jsonMatch.Value);
+            using var json = System.Text.Json.JsonDocument.Parse(jsonMatch.Value);
             var root = json.RootElement;
             
             if (root.TryGetProperty("steps", out var steps) && steps.ValueKind == System.Text.Json.JsonValueKind.Array)
